@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using EntityStates;
+using EntityStates.ScavBackpack;
+using RoR2;
+using UnityEngine;
+
+namespace Sylas
+{
+	public class BackpackOpen : BaseSkillState
+	{
+		public float duration;
+
+		private int maxItemDropCount = 3;
+
+		private int itemDropCount;
+
+		private float timeBetweenDrops;
+
+		private float stopwatch;
+
+		private Transform dropPoint;
+
+		private Vector3 vector;
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			duration = Opening.duration / attackSpeedStat;
+			PlayAnimation("Body", Opening.OpeningStateHash);
+			timeBetweenDrops = duration / (float)maxItemDropCount;
+			if (base.sfxLocator)
+			{
+				Util.PlaySound(base.sfxLocator.openSound, base.gameObject);
+			}
+			dropPoint = GetComponent<ChestBehavior>().dropTransform;
+		}
+
+		private void Drop()
+		{
+			itemDropCount++;
+			float num = 360f / (float)maxItemDropCount;
+			vector = Vector3.up * 10f + dropPoint.forward * 15f;
+			Quaternion rotation = Quaternion.AngleAxis(num, Vector3.up);
+			List<PickupIndex> dropList = itemDropCount < maxItemDropCount ? Run.instance.availableTier1DropList : Run.instance.availableTier2DropList;
+			PickupIndex pickupIndex = dropList[RoR2Application.rng.RangeInt(0, dropList.Count)];
+			PickupDropletController.CreatePickupDroplet(new UniquePickup(pickupIndex), dropPoint.position + Vector3.up * 1.5f, vector, false);
+			vector = rotation * vector;
+		}
+
+		public override void FixedUpdate()
+		{
+			base.FixedUpdate();
+			stopwatch += Time.fixedDeltaTime;
+			if (stopwatch >= timeBetweenDrops)
+			{
+				stopwatch = 0f;
+				Drop();
+			}
+			if (base.isAuthority && itemDropCount >= maxItemDropCount)
+			{
+				outer.SetNextState(new EntityStates.Barrel.Opened());
+			}
+		}
+	}
+}
