@@ -21,8 +21,8 @@ namespace Sylas
             if (s.searchData.candidatesCount == 0) return s;
             else
             {
-                s.searchData.candidatesMapping.OrderBy((int i) =>
-                    (s.searchData.GetCandidate(i).hurtBox.transform.position - s.origin).sqrMagnitude);
+                s.searchData.candidatesMapping = s.searchData.candidatesMapping.OrderBy((int i) =>
+                    (s.searchData.GetCandidate(i).hurtBox.transform.position - s.origin).sqrMagnitude).ToArray();
                 return s;
             }
         }

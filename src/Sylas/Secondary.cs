@@ -141,6 +141,7 @@ namespace Sylas
 					break;
 				case Behaviour.Elite.Lunar:
 					behaviour.OrbsSetActive(true);
+					while (NetworkServer.active && base.characterBody.GetBuffCount(Prefabs.fireballCount) < 3) base.characterBody.AddBuff(Prefabs.fireballCount);
 					break;
 				case Behaviour.Elite.Void:
 					if (NetworkServer.active)

@@ -302,7 +302,7 @@ namespace Sylas
                 new Material(baseSkin ? Prefabs.chainFXMat1 : Prefabs.chainFXMat1Mastery),
                 new Material(baseSkin ? Prefabs.chainFXMat2 : Prefabs.chainFXMat2Mastery)
             };
-            chainMeshFX[index].materials = new Material[2]
+            chainMeshFX[baseSkin ? 0 : 1].materials = new Material[2]
             {
                 chainMaterials[0],
                 chainMaterials[1]

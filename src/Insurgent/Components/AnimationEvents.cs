@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Sylas
+{
+    class AnimationEvents : MonoBehaviour
+    {
+        public GameObject soundCenter;
+    }
+}

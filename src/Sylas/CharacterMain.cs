@@ -1,0 +1,8 @@
+using EntityStates;
+
+namespace Sylas
+{
+    internal class CharacterMain : GenericCharacterMain
+    {
+    }
+}
