@@ -71,8 +71,6 @@ namespace BepInEx.Configuration
         readonly Dictionary<(string, string), string> read = new Dictionary<(string, string), string>();
         readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
 
-        public string ConfigFilePath => path;
-
         public ConfigFile(string configPath, bool saveOnInit)
         {
             path = configPath;

@@ -11,7 +11,7 @@ namespace RoR2
     public enum BodyIndex { None = -1 }
     public enum HullClassification { Human, Golem, BeetleQueen }
     public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void, Count }
-    public enum DamageColorIndex { Default, Poison, Hopoo, Bleed, Sniper, Magma, Void = 11 }
+    public enum DamageColorIndex { Default, Magma, Void }
 
     [Flags]
     public enum DamageType : uint
@@ -73,10 +73,7 @@ namespace RoR2
         public float damageDealt;
         public GameObject attacker => damageInfo.attacker;
         public CharacterBody attackerBody => damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
-        public CharacterMaster attackerMaster => attackerBody ? attackerBody.master : null;
         public CharacterBody victimBody => victim ? victim.body : null;
-        public CharacterMaster victimMaster => victimBody ? victimBody.master : null;
-        public TeamIndex attackerTeamIndex => attackerBody ? attackerBody.teamComponent.teamIndex : TeamIndex.None;
     }
 
     public static class GlobalEventManager
@@ -97,7 +94,6 @@ namespace RoR2
         public float fullHealth => body ? body.maxHealth : health;
         public float fullShield => body ? body.maxShield : 0f;
         public float fullCombinedHealth => fullHealth + fullShield;
-        public float combinedHealth => health + shield + barrier;
 
         public void TakeDamage(DamageInfo damageInfo)
         {
@@ -136,15 +132,7 @@ namespace RoR2
         public Sprite iconSprite;
         public Color buffColor = Color.white;
         public bool canStack;
-        public bool isDebuff;
-        public bool isHidden;
         public bool isElite;
-        public EliteDef eliteDef;
-    }
-
-    public class EliteDef : ScriptableObject
-    {
-        public EquipmentDef eliteEquipmentDef;
     }
 
     public enum BuffIndex { None = -1 }
@@ -155,7 +143,6 @@ namespace RoR2
         public static BuffIndex[] eliteBuffIndices => ContentCatalogs.Load<BuffDef>(buffDefs).Where(b => b.isElite).Select(b => b.buffIndex).ToArray();
         public static int buffCount => buffDefs.Count;
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < buffDefs.Count ? buffDefs[(int)index] : null;
-        public static BuffIndex FindBuffIndex(string name) => buffDefs.FirstOrDefault(b => b.name == name)?.buffIndex ?? BuffIndex.None;
 
         internal static BuffDef Register(BuffDef def)
         {
@@ -191,7 +178,7 @@ namespace RoR2
     }
 
     public enum ItemIndex { None = -1 }
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier }
+    public enum ItemTier { Tier1, Tier2, NoTier }
 
     public class ItemDef : ScriptableObject
     {
@@ -202,7 +189,6 @@ namespace RoR2
     public static class ItemCatalog
     {
         internal static readonly List<ItemDef> itemDefs = new List<ItemDef>();
-        public static ItemDef GetItemDef(ItemIndex index) => itemDefs[(int)index];
 
         internal static ItemDef Register(ItemDef def)
         {
@@ -243,7 +229,6 @@ namespace RoR2
     {
         public byte a;
         public bool HasTeam(TeamIndex team) => team >= 0 && (a & (1 << (int)team)) != 0;
-        public void AddTeam(TeamIndex team) { if (team >= 0) a |= (byte)(1 << (int)team); }
         public void RemoveTeam(TeamIndex team) { if (team >= 0) a &= (byte)~(1 << (int)team); }
         public static TeamMask all => new TeamMask { a = (byte)((1 << (int)TeamIndex.Count) - 1) };
 
@@ -324,7 +309,6 @@ namespace RoR2
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
         public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
-        public EquipmentSlot equipmentSlot => GetComponent<EquipmentSlot>();
         public HurtBox mainHurtBox => modelLocator && modelLocator.modelTransform && modelLocator.modelTransform.GetComponent<HurtBoxGroup>() is HurtBoxGroup g ? g.mainHurtBox : null;
         public Transform coreTransform => transform;
         public Vector3 corePosition => transform.position;
@@ -350,8 +334,6 @@ namespace RoR2
             }
             if (statsDirty) RecalculateStats();
         }
-
-        public void MarkAllStatsDirty() => statsDirty = true;
 
         public void RecalculateStats()
         {
@@ -419,15 +401,13 @@ namespace RoR2
             statsDirty = true;
             onInventoryChanged?.Invoke();
         }
-
-        public string GetDisplayName() => Language.GetString(baseNameToken);
     }
 
     public class EquipmentSlot : MonoBehaviour { }
 
     public class HurtBox : MonoBehaviour
     {
-        public enum DamageModifier { Normal, SniperTarget, Weak, Barrier }
+        public enum DamageModifier { Normal }
         public HealthComponent healthComponent;
         public bool isBullseye;
         public DamageModifier damageModifier;
@@ -463,7 +443,7 @@ namespace RoR2
 
     public static class DotController
     {
-        public enum DotIndex { None = -1, Bleed, Burn, Helfire, PercentBurn, Poison, Blight, SuperBleed, StrongerBurn, Fracture }
+        public enum DotIndex { None = -1, Bleed, Fracture }
         internal static readonly List<InflictDotInfo> inflicted = new List<InflictDotInfo>();
         public static void InflictDot(ref InflictDotInfo inflictDotInfo) => inflicted.Add(inflictDotInfo);
     }

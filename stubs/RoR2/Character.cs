@@ -111,7 +111,6 @@ namespace RoR2
             public bool down;
             public bool wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState)
             {
                 wasDown = down;
@@ -121,7 +120,7 @@ namespace RoR2
 
         public Vector3 moveVector;
         public Vector3 aimDirection = Vector3.forward;
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact;
+        public ButtonState skill1, skill2, skill3, skill4;
         public Vector3 aimOrigin => GetComponent<CharacterBody>() is CharacterBody b && b.aimOriginTransform ? b.aimOriginTransform.position : transform.position;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
@@ -146,14 +145,13 @@ namespace RoR2
         public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
         public Transform FindChild(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
         public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
-        public GameObject FindChildGameObject(string childName) => FindChild(childName)?.gameObject;
     }
 
     public class CharacterCameraParams : ScriptableObject { }
 
     public class CameraTargetParams : MonoBehaviour
     {
-        public enum AimType { Standard, FirstPerson, Aura, Sprinting, OverTheShoulder }
+        public enum AimType { Standard, Aura }
 
         public class AimRequest : IDisposable
         {
@@ -194,7 +192,6 @@ namespace RoR2
             public Material defaultMaterial;
             public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
 
         public CharacterBody body;
@@ -288,7 +285,6 @@ namespace RoR2
     {
         public int intVal;
         public LayerMask mask => 1 << intVal;
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
         public static readonly LayerIndex world = new LayerIndex { intVal = Physics.worldLayer };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 22 };
         public static readonly LayerIndex fakeActor = new LayerIndex { intVal = 23 };

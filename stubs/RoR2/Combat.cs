@@ -60,7 +60,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None }
 
         public struct Result
         {
@@ -100,7 +100,7 @@ namespace RoR2
 
     public class BulletAttack
     {
-        public enum FalloffModel { None, DefaultBullet, Buckshot }
+        public enum FalloffModel { None }
 
         public GameObject owner, weapon, tracerEffectPrefab, hitEffectPrefab;
         public Vector3 origin, aimVector;
@@ -218,11 +218,10 @@ namespace RoR2
         }
 
         public List<CandidateInfo> candidatesEnumerable = new List<CandidateInfo>();
-        public GameObject viewer;
         public Vector3 searchOrigin, searchDirection;
         public float minDistanceFilter, maxDistanceFilter = float.MaxValue, maxAngleFilter = 180f;
         public TeamMask teamMaskFilter = TeamMask.all;
-        public bool filterByLoS = true, filterByDistinctEntity;
+        public bool filterByLoS = true;
         public SortMode sortMode = SortMode.Distance;
 
         public void RefreshCandidates()
@@ -236,8 +235,6 @@ namespace RoR2
             candidatesEnumerable = found.ToList();
         }
 
-        public void FilterOutGameObject(GameObject gameObject) => candidatesEnumerable.RemoveAll(c => c.hurtBox.healthComponent.gameObject == gameObject);
-
         public IEnumerable<HurtBox> GetResults() => candidatesEnumerable
             .Where(c => !filterByLoS || !Physics.Raycast(new Ray(searchOrigin, c.position - searchOrigin), out _, Mathf.Sqrt(c.distanceSqr), LayerIndex.world.mask))
             .Select(c => c.hurtBox).ToList();
@@ -248,7 +245,6 @@ namespace RoR2
     {
         public float maxTrackingDistance = 60f;
         public float maxTrackingAngle = 30f;
-        public float trackerUpdateFrequency = 10f;
         [NonSerialized] public HurtBox trackingTarget;
         [NonSerialized] public CharacterBody characterBody;
         [NonSerialized] public TeamComponent teamComponent;
@@ -326,7 +322,7 @@ namespace RoR2
 
     public static class ColorCatalog
     {
-        public enum ColorIndex { None, Tier1Item, Tier2Item, Tier3Item, LunarItem, Equipment, VoidItem = 24 }
+        public enum ColorIndex { None, VoidItem }
         public static Color32 GetColor(ColorIndex colorIndex) => colorIndex == ColorIndex.VoidItem ? new Color32(237, 127, 205, 255) : new Color32(255, 255, 255, 255);
     }
 
@@ -365,7 +361,7 @@ namespace RoR2.Audio
 {
     public class LoopSoundDef : ScriptableObject
     {
-        public string startSoundName, stopSoundName;
+        public string startSoundName;
     }
 
     public static class LoopSoundManager

@@ -34,7 +34,6 @@ namespace EntityStates
         protected ModelLocator modelLocator => GetComponent<ModelLocator>();
         protected CameraTargetParams cameraTargetParams => GetComponent<CameraTargetParams>();
         protected SfxLocator sfxLocator => GetComponent<SfxLocator>();
-        protected Rigidbody rigidbody => GetComponent<Rigidbody>();
         protected bool isAuthority => Util.HasEffectiveAuthority(gameObject);
 
         public virtual void OnEnter() { }

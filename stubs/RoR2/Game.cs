@@ -131,13 +131,11 @@ namespace RoR2
         internal static readonly List<GameObject> bodyPrefabs = new List<GameObject>();
         public static BodyIndex FindBodyIndex(string bodyName) => (BodyIndex)bodyPrefabs.FindIndex(b => b.name == bodyName);
         public static BodyIndex FindBodyIndex(GameObject bodyObject) => FindBodyIndex(bodyObject.name.Replace("(Clone)", ""));
-        public static GameObject GetBodyPrefab(BodyIndex bodyIndex) => bodyIndex >= 0 ? bodyPrefabs[(int)bodyIndex] : null;
     }
 
     public static class MasterCatalog
     {
         internal static readonly List<GameObject> masterPrefabs = new List<GameObject>();
-        public static GameObject FindMasterPrefab(string name) => masterPrefabs.FirstOrDefault(m => m.name == name);
     }
 
     public static class EntityStateCatalog
@@ -188,7 +186,7 @@ namespace RoR2
         public static Xoroshiro128Plus rng = new Xoroshiro128Plus(0);
     }
 
-    public enum DifficultyIndex { Invalid = -1, Easy, Normal, Hard }
+    public enum DifficultyIndex { Invalid = -1, Normal = 1, Hard }
 
     public class GameEndingDef : ScriptableObject
     {

@@ -86,10 +86,8 @@ namespace RoR2
         [NonSerialized] public EntityStateMachine stateMachine;
         public SkillFamily skillFamily => _skillFamily;
         public SkillDef skillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
-        public SkillDef baseSkill => skillDef;
         public int maxStock => skillDef.baseMaxStock;
         public float finalRechargeInterval => skillDef.baseRechargeInterval;
-        public float cooldownRemaining => stock >= maxStock ? 0f : finalRechargeInterval - rechargeStopwatch;
 
         void Awake() => stock = maxStock;
 
@@ -126,7 +124,7 @@ namespace RoR2.Skills
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
         public float baseRechargeInterval;
         public bool beginSkillCooldownOnSkillEnd, canceledFromSprinting, cancelSprintingOnActivation = true, fullRestockOnAssign = true,
-            isCombatSkill = true, mustKeyPress, resetCooldownTimerOnUse, dontAllowPastMaxStocks;
+            isCombatSkill = true, mustKeyPress;
         public InterruptPriority interruptPriority = InterruptPriority.Any;
         public Sprite icon;
         public string skillName, skillNameToken, skillDescriptionToken;
@@ -144,7 +142,6 @@ namespace RoR2.Skills
             skillSlot.stateMachine.SetInterruptState(state, interruptPriority);
             if (cancelSprintingOnActivation && skillSlot.GetComponent<CharacterBody>() is CharacterBody body) body.isSprinting = false;
             skillSlot.stock -= stockToConsume;
-            if (resetCooldownTimerOnUse) skillSlot.rechargeStopwatch = 0f;
         }
 
         // The cooldown waits while the skill's own state runs when it begins on the skill's end.

@@ -108,8 +108,6 @@ namespace UnityEngine.Networking
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool hasAuthority => true;
-        public bool isServer => true;
-        public bool isLocalPlayer => true;
     }
 
     public class NetworkIdentity : Behaviour

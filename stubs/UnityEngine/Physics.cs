@@ -47,12 +47,10 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public float mass = 1f;
         public bool isKinematic;
         public bool useGravity;
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void AddForce(Vector3 force) => velocity += force / mass;
     }
 
     public struct ContactPoint

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -46,9 +46,7 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.white;
         public void SetColor(string property, Color value) => colors[property] = value;
-        public void SetTexture(string property, Texture value) => mainTexture = value;
         public void SetFloat(string property, float value) { }
-        public void EnableKeyword(string keyword) { }
     }
 
     public class Renderer : Component
@@ -79,7 +77,6 @@ namespace UnityEngine
     {
         public Color startColor = Color.white;
         public Color endColor = Color.white;
-        public int positionCount;
     }
 
     public class RuntimeAnimatorController : Object { }
@@ -100,11 +97,8 @@ namespace UnityEngine
             return layers.IndexOf(layerName);
         }
 
-        public string GetCurrentState(int layer) => playing.TryGetValue(layer, out var p) ? p.state : null;
-
         public void Play(string stateName, int layer = 0, float normalizedTime = 0f) => PlayFor(stateName, layer, 1f);
         public void Play(int stateNameHash, int layer = 0, float normalizedTime = 0f) => PlayFor(stateNameHash.ToString(), layer, 1f);
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = 0) => PlayFor(stateName, layer, 1f);
 
         // Plays a state so that it lasts the given time.
         public void PlayFor(string stateName, int layer, float length) => playing[layer] = (stateName, 0f, length > 0 ? length : 1f);
@@ -117,10 +111,6 @@ namespace UnityEngine
             return floats.TryGetValue(name, out float v) ? v : 0f;
         }
         public void SetFloat(string name, float value) => floats[name] = value;
-        public void SetBool(string name, bool value) => floats[name] = value ? 1f : 0f;
-        public bool GetBool(string name) => GetFloat(name) != 0f;
-        public void SetInteger(string name, int value) => floats[name] = value;
-        public void SetTrigger(string name) { }
         public void Update(float deltaTime) { }
 
         void FixedUpdate()
