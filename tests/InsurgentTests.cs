@@ -348,11 +348,12 @@ namespace Sylas.Tests
         public void HijackOnABossChainsItsAbilityWithTheHudCountdown()
         {
             Game game = World.Start();
-            game.Enemy(0, 10, token: "TITAN_BODY_NAME", boss: true);
+            CharacterBody boss = game.Enemy(0, 10, token: "TITAN_BODY_NAME", boss: true);
             game.Hijack();
             HUDTracker hud = game.hud.GetComponent<HUDTracker>();
             Assert.IsType<Special>(game.State("Ult"));
             Assert.True(hud.skillRoot.activeSelf);
+            Assert.Equal(boss.portraitIcon, hud.iconImage.texture);
             Assert.Equal(Mathf.CeilToInt(MainPlugin.chainedDuration.Value - 0.1f).ToString(), hud.text.text);
             game.Step(5f);
             Assert.Equal(Mathf.CeilToInt(MainPlugin.chainedDuration.Value - 5.1f).ToString(), hud.text.text);

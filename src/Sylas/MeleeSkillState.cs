@@ -12,9 +12,6 @@ namespace Sylas
 		public virtual float baseAttackDuration { get => 0.5f; }
 		//Percent of skill duration before it can be interrupted
 		public virtual float earlyExitDurationPercentage { get => 0.6f; }
-		//Percent of skill duration during which the hit box is active
-		public virtual float attackStartPercentage { get => 0.2f; }
-		public virtual float attackEndPercentage { get => 0.5f; }
 		public virtual string layerName { get => "Gesture, Override"; }
 		public virtual string animationStateName { get => "Attack" + attackIndex; }
 		public virtual string animParameter { get => "M1"; }
@@ -38,6 +35,9 @@ namespace Sylas
 		protected OverlapAttack overlapAttack;
 		protected Animator animator;
 		private bool hasSwung;
+		//Percent of skill duration during which the hit box is active
+		private float attackStartPercentage = 0.2f;
+		private float attackEndPercentage = 0.5f;
 
 		public override void OnEnter()
 		{

@@ -99,6 +99,7 @@ namespace RoR2
                 go.AddComponent(t);
             go.GetComponent<Rigidbody>().isKinematic = true;
             go.GetComponent<CharacterBody>().baseNameToken = go.name.Replace("Body", "").ToUpper() + "_BODY_NAME";
+            go.GetComponent<CharacterBody>().portraitIcon = new Texture2D(1, 1) { name = "tex" + go.name.Replace("Body", "") + "Icon" };
             go.GetComponent<TeamComponent>().teamIndex = TeamIndex.Monster;
             go.GetComponent<CameraTargetParams>().cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
             EntityStateMachine body = go.AddComponent<EntityStateMachine>();
