@@ -165,12 +165,13 @@ namespace Example
             if (w.Length == 0) return "";
             CultureInfo c = CultureInfo.InvariantCulture;
             int Skill(int i) => int.Parse(w[i]) is int n && n >= 1 && n <= 4 ? n : throw new FormatException("skill is 1 to 4");
+            EquipmentDef Aspect(string name) => Aspects.TryGetValue(name, out EquipmentDef def) ? def : throw new FormatException("unknown aspect " + name);
             switch (w[0])
             {
                 case "spawn" when w.Length >= 4:
                     bool boss = w.Contains("boss");
                     int e = Array.IndexOf(w, "elite");
-                    EquipmentDef aspect = e > 0 ? Aspects[w[e + 1]] : null;
+                    EquipmentDef aspect = e > 0 ? Aspect(w[e + 1]) : null;
                     CharacterBody body = Spawn(w[1], boss, aspect, float.Parse(w[w.Length - 2], c), float.Parse(w[w.Length - 1], c));
                     return $"spawned {w[1]} at {body.transform.position}";
                 case "aim" when w.Length == 4:
@@ -186,8 +187,8 @@ namespace Example
                     for (int i = 1; i <= 4; i++) Hold(i, false);
                     return "released";
                 case "equip" when w.Length == 2:
-                    playerMaster.inventory.SetEquipmentIndex(Aspects[w[1]].equipmentIndex);
-                    return "equipped " + Aspects[w[1]].name;
+                    playerMaster.inventory.SetEquipmentIndex(Aspect(w[1]).equipmentIndex);
+                    return "equipped " + Aspect(w[1]).name;
                 case "skin" when w.Length == 2:
                     return Skin(int.Parse(w[1]));
                 case "interact":
@@ -227,7 +228,7 @@ namespace Example
                 {
                     Console.WriteLine(game.Execute(line));
                 }
-                catch (Exception e) when (e is FormatException || e is KeyNotFoundException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
                 {
                     Console.WriteLine("error: " + e.Message);
                 }
