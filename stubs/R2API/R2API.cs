@@ -82,11 +82,7 @@ namespace R2API
 
         static int reserved;
 
-        public static ModdedDamageType ReserveDamageType()
-        {
-            if (reserved >= 64) throw new InvalidOperationException("No modded damage type is left.");
-            return (ModdedDamageType)reserved++;
-        }
+        public static ModdedDamageType ReserveDamageType() => (ModdedDamageType)reserved++;
 
         public static void AddModdedDamageType(this BlastAttack blastAttack, ModdedDamageType type) => blastAttack.damageType.modded |= 1UL << (int)type;
         public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType type) => (damageInfo.damageType.modded & (1UL << (int)type)) != 0;
