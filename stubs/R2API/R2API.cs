@@ -53,7 +53,6 @@ namespace R2API
     public struct SkinDefInfo
     {
         public string Name, NameToken;
-        public Sprite Icon;
         public GameObject RootObject;
         public CharacterModel.RendererInfo[] RendererInfos;
         public SkinDef.GameObjectActivation[] GameObjectActivations;
@@ -67,7 +66,6 @@ namespace R2API
             SkinDef def = ScriptableObject.CreateInstance<SkinDef>();
             def.name = skin.Name;
             def.nameToken = skin.NameToken;
-            def.icon = skin.Icon;
             def.rootObject = skin.RootObject;
             def.rendererInfos = skin.RendererInfos ?? new CharacterModel.RendererInfo[0];
             def.gameObjectActivations = skin.GameObjectActivations ?? new SkinDef.GameObjectActivation[0];
@@ -97,7 +95,7 @@ namespace R2API
     {
         public class StatHookEventArgs
         {
-            public float baseHealthAdd, healthMultAdd, baseDamageAdd, damageMultAdd, attackSpeedMultAdd, moveSpeedMultAdd, critAdd, armorAdd;
+            public float damageMultAdd, armorAdd;
         }
 
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);

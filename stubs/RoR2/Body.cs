@@ -9,14 +9,14 @@ using UnityEngine.Networking;
 namespace RoR2
 {
     public enum BodyIndex { None = -1 }
-    public enum HullClassification { Human, Golem, BeetleQueen }
+    public enum HullClassification { Human, Golem }
     public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void, Count }
     public enum DamageColorIndex { Default, Magma, Void }
 
     [Flags]
     public enum DamageType : uint
     {
-        Generic = 0, NonLethal = 1, BypassArmor = 2, IgniteOnHit = 4, Freeze2s = 8, Shock5s = 16, Stun1s = 32, BleedOnHit = 64
+        Generic = 0, BypassArmor = 2, IgniteOnHit = 4, Freeze2s = 8, Shock5s = 16, Stun1s = 32, BleedOnHit = 64
     }
 
     public enum DamageSource { NoneSpecified, Primary, Secondary, Utility, Special }
@@ -24,7 +24,6 @@ namespace RoR2
     public struct DamageTypeCombo
     {
         public DamageType damageType;
-        public ulong damageTypeExtended;
         public DamageSource damageSource;
         internal ulong modded;
 
@@ -40,7 +39,6 @@ namespace RoR2
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageTypeCombo b)
         {
             a.damageType |= b.damageType;
-            a.damageTypeExtended |= b.damageTypeExtended;
             a.modded |= b.modded;
             if (a.damageSource == DamageSource.NoneSpecified) a.damageSource = b.damageSource;
             return a;
@@ -63,7 +61,6 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public ProcChainMask procChainMask;
         public HurtBox inflictedHurtbox;
-        public bool rejected;
     }
 
     public class DamageReport
@@ -71,7 +68,6 @@ namespace RoR2
         public DamageInfo damageInfo;
         public HealthComponent victim;
         public float damageDealt;
-        public GameObject attacker => damageInfo.attacker;
         public CharacterBody attackerBody => damageInfo.attacker ? damageInfo.attacker.GetComponent<CharacterBody>() : null;
         public CharacterBody victimBody => victim ? victim.body : null;
     }
@@ -97,7 +93,7 @@ namespace RoR2
 
         public void TakeDamage(DamageInfo damageInfo)
         {
-            if (!alive || damageInfo.rejected) return;
+            if (!alive) return;
             float damage = damageInfo.damage * (damageInfo.crit ? 2f : 1f);
             float armor = body && !damageInfo.damageType.Has(DamageType.BypassArmor) ? body.armor : 0f;
             damage *= armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
@@ -108,7 +104,6 @@ namespace RoR2
             shield -= used;
             left -= used;
             health -= left;
-            if (damageInfo.damageType.Has(DamageType.NonLethal) && health < 1f) health = 1f;
             DamageReport report = new DamageReport { damageInfo = damageInfo, victim = this, damageDealt = damage };
             GlobalEventManager.DamageDealt(report);
             if (alive) return;
@@ -146,11 +141,8 @@ namespace RoR2
 
         internal static BuffDef Register(BuffDef def)
         {
-            if (def.buffIndex == BuffIndex.None)
-            {
-                def.buffIndex = (BuffIndex)buffDefs.Count;
-                buffDefs.Add(def);
-            }
+            def.buffIndex = (BuffIndex)buffDefs.Count;
+            buffDefs.Add(def);
             return def;
         }
     }
@@ -161,7 +153,6 @@ namespace RoR2
     {
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public BuffDef passiveBuffDef;
-        public string nameToken;
     }
 
     public static class EquipmentCatalog
@@ -245,7 +236,6 @@ namespace RoR2
     {
         static readonly List<TeamComponent> members = new List<TeamComponent>();
         public TeamIndex teamIndex = TeamIndex.None;
-        public CharacterBody body => GetComponent<CharacterBody>();
         public static ReadOnlyCollection<TeamComponent> GetTeamMembers(TeamIndex team) => members.Where(m => m && m.teamIndex == team).ToList().AsReadOnly();
         void OnEnable() => members.Add(this);
         void OnDisable() => members.Remove(this);
@@ -259,7 +249,7 @@ namespace RoR2
     public class CharacterBody : NetworkBehaviour
     {
         [Flags]
-        public enum BodyFlags { None = 0, IgnoreFallDamage = 1, ImmuneToExecutes = 2, OverheatImmune = 4 }
+        public enum BodyFlags { None = 0, ImmuneToExecutes = 2, OverheatImmune = 4 }
 
         public class TimedBuff
         {
@@ -299,7 +289,6 @@ namespace RoR2
         public float acceleration { get; private set; }
         public float crit { get; private set; }
         public float armor { get; private set; }
-        public float level => 1f;
 
         public Inventory inventory => master ? master.inventory : null;
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
@@ -316,12 +305,6 @@ namespace RoR2
         public bool isElite => buffs.Where((count, i) => count > 0 && BuffCatalog.GetBuffDef((BuffIndex)i)?.isElite == true).Any();
         public bool isFlying => !characterMotor;
         public BodyIndex bodyIndex => BodyCatalog.FindBodyIndex(gameObject);
-
-        void Awake()
-        {
-            RecalculateStats();
-            if (healthComponent) healthComponent.health = maxHealth;
-        }
 
         void FixedUpdate()
         {
@@ -342,13 +325,13 @@ namespace RoR2
             float oldMax = maxHealth;
             int boostHp = inventory ? inventory.GetItemCount(RoR2Content.Items.BoostHp) : 0;
             int boostDamage = inventory ? inventory.GetItemCount(RoR2Content.Items.BoostDamage) : 0;
-            maxHealth = (baseMaxHealth + args.baseHealthAdd) * (1f + 0.1f * boostHp + args.healthMultAdd);
+            maxHealth = baseMaxHealth * (1f + 0.1f * boostHp);
             maxShield = baseMaxShield;
-            damage = (baseDamage + args.baseDamageAdd) * (1f + 0.1f * boostDamage + args.damageMultAdd);
-            attackSpeed = baseAttackSpeed * (1f + args.attackSpeedMultAdd);
-            moveSpeed = baseMoveSpeed * (1f + args.moveSpeedMultAdd) * (isSprinting ? sprintingSpeedMultiplier : 1f);
+            damage = baseDamage * (1f + 0.1f * boostDamage + args.damageMultAdd);
+            attackSpeed = baseAttackSpeed;
+            moveSpeed = baseMoveSpeed * (isSprinting ? sprintingSpeedMultiplier : 1f);
             acceleration = baseAcceleration;
-            crit = baseCrit + args.critAdd;
+            crit = baseCrit;
             armor = baseArmor + args.armorAdd;
             if (healthComponent && oldMax > 0f && maxHealth > oldMax) healthComponent.health += maxHealth - oldMax;
         }
@@ -403,8 +386,6 @@ namespace RoR2
         }
     }
 
-    public class EquipmentSlot : MonoBehaviour { }
-
     public class HurtBox : MonoBehaviour
     {
         public enum DamageModifier { Normal }
@@ -414,7 +395,6 @@ namespace RoR2
         public HurtBoxGroup hurtBoxGroup;
         public short indexInGroup;
         public TeamIndex teamIndex => healthComponent && healthComponent.body ? healthComponent.body.teamComponent.teamIndex : TeamIndex.None;
-        public Collider collider => GetComponent<Collider>();
         internal bool active => !hurtBoxGroup || hurtBoxGroup.hurtBoxesDeactivatorCounter == 0;
     }
 

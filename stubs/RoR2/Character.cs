@@ -53,12 +53,11 @@ namespace RoR2
         }
     }
 
-    // Moves the body: velocity, root motion, gravity and the ground plane.
+    // Moves the body: velocity slowed by its acceleration, root motion, gravity and the ground plane.
     public class CharacterMotor : MonoBehaviour, ICharacterController
     {
         public Vector3 velocity;
         public Vector3 rootMotion;
-        public Vector3 moveDirection;
         public float walkSpeedPenaltyCoefficient = 1f;
         public CharacterDirection characterDirection;
         public bool muteWalkMotion;
@@ -74,9 +73,9 @@ namespace RoR2
             CharacterBody body = GetComponent<CharacterBody>();
             float dt = Time.fixedDeltaTime;
             if (!isGrounded) velocity.y -= 30f * dt;
-            Vector3 flat = new Vector3(velocity.x, 0, velocity.z), target = moveDirection * (body ? body.moveSpeed : 0f);
+            Vector3 flat = new Vector3(velocity.x, 0, velocity.z);
             float step = (body ? body.acceleration : 80f) * dt * (isGrounded ? 1f : airControl);
-            flat = (target - flat).magnitude <= step ? target : flat + (target - flat).normalized * step;
+            flat = flat.magnitude <= step ? Vector3.zero : flat - flat.normalized * step;
             velocity = new Vector3(flat.x, velocity.y, flat.z);
             transform.position += velocity * dt + rootMotion;
             rootMotion = Vector3.zero;
@@ -155,23 +154,16 @@ namespace RoR2
 
         public class AimRequest : IDisposable
         {
-            internal CameraTargetParams owner;
             public AimType aimType;
-            public void Dispose() => owner.requests.Remove(this);
+            public void Dispose() { }
         }
 
-        internal readonly List<AimRequest> requests = new List<AimRequest>();
         public CharacterCameraParams cameraParams;
         public Transform cameraPivotTransform;
         public Vector2 recoil;
         public bool dontRaycastToPivot;
 
-        public AimRequest RequestAimType(AimType aimType)
-        {
-            AimRequest request = new AimRequest { owner = this, aimType = aimType };
-            requests.Add(request);
-            return request;
-        }
+        public AimRequest RequestAimType(AimType aimType) => new AimRequest { aimType = aimType };
     }
 
     public static class CameraRigController
@@ -229,7 +221,6 @@ namespace RoR2
         }
 
         public string nameToken;
-        public Sprite icon;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];

@@ -31,11 +31,9 @@ namespace RoR2
         public HitBoxGroup hitBoxGroup;
         public bool isCrit;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
-        public ProcChainMask procChainMask;
         readonly List<HealthComponent> ignored = new List<HealthComponent>();
 
-        public bool Fire(List<HurtBox> hitResults = null)
+        public bool Fire()
         {
             bool hit = false;
             foreach (HitBox box in hitBoxGroup.hitBoxes.Where(b => b && b.gameObject.inScene))
@@ -45,12 +43,11 @@ namespace RoR2
                     if (!Attacks.CanHit(hurtBox, attacker, teamIndex) || ignored.Contains(hurtBox.healthComponent)) continue;
                     ignored.Add(hurtBox.healthComponent);
                     hit = true;
-                    hitResults?.Add(hurtBox);
                     Vector3 away = (hurtBox.transform.position - box.transform.position).normalized;
                     hurtBox.healthComponent.TakeDamage(new DamageInfo
                     {
                         attacker = attacker, inflictor = inflictor, damage = damage, crit = isCrit, position = c.transform.position, force = forceVector + away * pushAwayForce,
-                        procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask, inflictedHurtbox = hurtBox
+                        procCoefficient = procCoefficient, damageType = damageType, inflictedHurtbox = hurtBox
                     });
                     EffectManager.SimpleImpactEffect(hitEffectPrefab, c.transform.position, -away, true);
                 }
@@ -61,11 +58,6 @@ namespace RoR2
     public class BlastAttack
     {
         public enum FalloffModel { None }
-
-        public struct Result
-        {
-            public int hitCount;
-        }
 
         public GameObject attacker, inflictor;
         public Vector3 position, bonusForce;
@@ -79,7 +71,7 @@ namespace RoR2
         public ProcChainMask procChainMask;
         public EffectIndex impactEffect = EffectIndex.Invalid;
 
-        public Result Fire()
+        public void Fire()
         {
             List<HealthComponent> hit = new List<HealthComponent>();
             foreach (Collider c in Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask))
@@ -94,7 +86,6 @@ namespace RoR2
                     procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask, inflictedHurtbox = hurtBox
                 });
             }
-            return new Result { hitCount = hit.Count };
         }
     }
 
@@ -207,7 +198,7 @@ namespace RoR2
 
     public class BullseyeSearch
     {
-        public enum SortMode { None, Distance, Angle, DistanceAndAngle }
+        public enum SortMode { None, Distance }
 
         public struct CandidateInfo
         {
@@ -219,7 +210,7 @@ namespace RoR2
 
         public List<CandidateInfo> candidatesEnumerable = new List<CandidateInfo>();
         public Vector3 searchOrigin, searchDirection;
-        public float minDistanceFilter, maxDistanceFilter = float.MaxValue, maxAngleFilter = 180f;
+        public float maxDistanceFilter = float.MaxValue, maxAngleFilter = 180f;
         public TeamMask teamMaskFilter = TeamMask.all;
         public bool filterByLoS = true;
         public SortMode sortMode = SortMode.Distance;
@@ -229,9 +220,8 @@ namespace RoR2
             float minDot = Mathf.Cos(maxAngleFilter * Mathf.Deg2Rad);
             IEnumerable<CandidateInfo> found = Host.live.OfType<HurtBox>().Where(h => h && h.isBullseye && h.active && h.gameObject.inScene && teamMaskFilter.HasTeam(h.teamIndex))
                 .Select(h => new CandidateInfo { hurtBox = h, position = h.transform.position, distanceSqr = (h.transform.position - searchOrigin).sqrMagnitude, dot = Vector3.Dot(searchDirection.normalized, (h.transform.position - searchOrigin).normalized) })
-                .Where(c => c.distanceSqr >= minDistanceFilter * minDistanceFilter && c.distanceSqr <= maxDistanceFilter * maxDistanceFilter && (maxAngleFilter >= 180f || c.dot >= minDot));
+                .Where(c => c.distanceSqr <= maxDistanceFilter * maxDistanceFilter && (maxAngleFilter >= 180f || c.dot >= minDot));
             if (sortMode == SortMode.Distance) found = found.OrderBy(c => c.distanceSqr);
-            else if (sortMode == SortMode.Angle) found = found.OrderByDescending(c => c.dot);
             candidatesEnumerable = found.ToList();
         }
 
@@ -247,7 +237,6 @@ namespace RoR2
         public float maxTrackingAngle = 30f;
         [NonSerialized] public HurtBox trackingTarget;
         [NonSerialized] public CharacterBody characterBody;
-        [NonSerialized] public TeamComponent teamComponent;
         [NonSerialized] public InputBankTest inputBank;
         [NonSerialized] public float trackerUpdateStopwatch;
         [NonSerialized] public Indicator indicator;
@@ -259,7 +248,6 @@ namespace RoR2
         {
             characterBody = GetComponent<CharacterBody>();
             inputBank = GetComponent<InputBankTest>();
-            teamComponent = GetComponent<TeamComponent>();
         }
 
         public HurtBox GetTrackingTarget() => trackingTarget;
@@ -275,7 +263,6 @@ namespace RoR2
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1f;
         public float genericFloat;
-        public Color32 color;
         public GameObject rootObject;
         public int modelChildIndex = -1;
         public HurtBox hurtBox;
@@ -346,7 +333,7 @@ namespace RoR2
         public static uint PlayAttackSpeedSound(string soundString, GameObject gameObject, float attackSpeedStat) => AkSoundEngine.PostEvent(soundString, gameObject);
         public static Vector3 GetCorePosition(GameObject bodyObject) => bodyObject.GetComponent<CharacterBody>() is CharacterBody b && b ? b.corePosition : bodyObject.transform.position;
         public static bool HasEffectiveAuthority(GameObject gameObject) => gameObject;
-        public static bool CheckRoll(float percentChance, CharacterMaster master = null) => percentChance > 0f && UnityEngine.Random.Range(0f, 100f) < percentChance;
+        public static bool CheckRoll(float percentChance) => percentChance > 0f && UnityEngine.Random.Range(0f, 100f) < percentChance;
 
         public static void Swap<T>(ref T a, ref T b)
         {

@@ -21,7 +21,7 @@ namespace RoR2
         {
             public static readonly BuffDef AffixRed = Defs.Buff("AffixRed", true), AffixBlue = Defs.Buff("AffixBlue", true), AffixWhite = Defs.Buff("AffixWhite", true),
                 AffixPoison = Defs.Buff("AffixPoison", true), AffixHaunted = Defs.Buff("AffixHaunted", true), AffixLunar = Defs.Buff("AffixLunar", true),
-                Entangle = Defs.Buff("Entangle"), Cloak = Defs.Buff("Cloak"), HealingDisabled = Defs.Buff("HealingDisabled");
+                Entangle = Defs.Buff("Entangle");
         }
 
         public static class Equipment
@@ -162,7 +162,7 @@ namespace RoR2
 
     public static class Language
     {
-        internal static readonly Dictionary<string, string> strings = new Dictionary<string, string> { ["UNLOCKED_FORMAT"] = "{0}\n{1}" };
+        internal static readonly Dictionary<string, string> strings = new Dictionary<string, string>();
         public static string GetString(string token) => token != null && strings.TryGetValue(token, out string s) ? s : token;
         public static string GetStringFormatted(string token, params object[] args) => string.Format(GetString(token), args);
     }

@@ -26,10 +26,8 @@ namespace RoR2
             ContentCatalogs.Load();
             asset = type == typeof(GameObject) ? Prefab(name)
                 : type == typeof(EquipmentDef) ? EquipmentCatalog.equipmentDefs.First(e => e.name == name)
-                : type == typeof(BuffDef) ? BuffCatalog.buffDefs.First(b => b.name == name)
                 : type == typeof(Material) ? new Material(Shader.Find("Standard"))
                 : type == typeof(Sprite) ? new Sprite { texture = new Texture2D(1, 1) { name = name } }
-                : type == typeof(Texture2D) ? new Texture2D(1, 1)
                 : (UnityEngine.Object)Activator.CreateInstance(type);
             asset.name = name;
             return loaded[path] = asset;
@@ -64,11 +62,11 @@ namespace RoR2
             else if (name.Contains("Laser")) Locator(go, Child(go, "LaserEnd"));
             else if (name.Contains("Tether")) go.AddComponent<TetherVfxOrigin>();
             else if (name.Contains("ItemTakenOrbEffect")) go.AddComponent<ItemTakenOrbEffect>().iconSpriteRenderer = Child(go, "Icon").AddComponent<SpriteRenderer>();
-            else if (name.Contains("Tracer") || name.Contains("Line")) go.AddComponent<LineBetweenTransforms>().gameObject.AddComponent<LineRenderer>();
+            else if (name.Contains("Tracer")) go.AddComponent<LineBetweenTransforms>().gameObject.AddComponent<LineRenderer>();
             else if (name.Contains("Ward")) go.AddComponent<TeamFilter>();
             else if (name.Contains("Backpack"))
             {
-                go.AddComponent<EntityStateMachine>().customName = "Body";
+                go.AddComponent<EntityStateMachine>();
                 go.AddComponent<ChestBehavior>();
                 go.AddComponent<SfxLocator>();
             }
@@ -95,7 +93,7 @@ namespace RoR2
         {
             foreach (Type t in new[] { typeof(NetworkIdentity), typeof(TeamComponent), typeof(CharacterBody), typeof(HealthComponent), typeof(InputBankTest), typeof(CharacterMotor),
                 typeof(CharacterDirection), typeof(ModelLocator), typeof(SkillLocator), typeof(CameraTargetParams), typeof(KinematicCharacterMotor), typeof(Interactor),
-                typeof(InteractionDriver), typeof(SfxLocator), typeof(Rigidbody), typeof(NetworkStateMachine), typeof(CharacterDeathBehavior), typeof(EquipmentSlot) })
+                typeof(InteractionDriver), typeof(SfxLocator), typeof(Rigidbody), typeof(NetworkStateMachine), typeof(CharacterDeathBehavior) })
                 go.AddComponent(t);
             go.GetComponent<Rigidbody>().isKinematic = true;
             go.GetComponent<CharacterBody>().baseNameToken = go.name.Replace("Body", "").ToUpper() + "_BODY_NAME";
