@@ -133,7 +133,7 @@ namespace Example
         internal string Interact()
         {
             ChestBehavior chest = UnityEngine.Object.FindObjectsOfType<ChestBehavior>()
-                .Where(c => Vector3.Distance(c.transform.position, player.transform.position) <= player.GetComponent<Interactor>().maxInteractionDistance)
+                .Where(c => !c.opened && Vector3.Distance(c.transform.position, player.transform.position) <= player.GetComponent<Interactor>().maxInteractionDistance)
                 .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
             if (!chest) return "nothing to interact with";
             chest.Open();

@@ -419,6 +419,8 @@ namespace Sylas.Tests
                 case "SCAV_BODY_NAME":
                     Assert.StartsWith("opened", game.Interact());
                     game.Step(1.5f);
+                    Assert.Equal("nothing to interact with", game.Interact());
+                    game.Step(1.5f);
                     Assert.Equal(3, Object.FindObjectsOfType<PickupDropletController>().Length);
                     break;
                 case "BROTHER_BODY_NAME":

@@ -353,7 +353,12 @@ namespace RoR2
     {
         public Transform dropTransform;
         public EntityStates.SerializableEntityStateType openState;
+        public bool opened { get; private set; }
 
-        public void Open() => GetComponent<EntityStateMachine>().SetNextState(EntityStateCatalog.InstantiateState(openState));
+        public void Open()
+        {
+            opened = true;
+            GetComponent<EntityStateMachine>().SetNextState(EntityStateCatalog.InstantiateState(openState));
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace RoR2
             else if (name.Contains("Ward")) go.AddComponent<TeamFilter>();
             else if (name.Contains("Backpack"))
             {
-                go.AddComponent<EntityStateMachine>();
+                go.AddComponent<EntityStateMachine>().mainStateType = new EntityStates.SerializableEntityStateType(typeof(EntityStates.Idle));
                 go.AddComponent<ChestBehavior>();
                 go.AddComponent<SfxLocator>();
             }
