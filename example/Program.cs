@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using BepInEx;
 using RoR2;
+using RoR2.Projectile;
 using RoR2.UI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -72,6 +73,7 @@ namespace Example
         void OnDeath(DamageReport r) => log.Add($"{Name(r.victimBody)} dies");
 
         static string Name(CharacterBody body) => body ? Language.GetString(body.baseNameToken) : "something";
+        static string Name(GameObject owner) => Name(owner ? owner.GetComponent<CharacterBody>() : null);
 
         internal IEnumerable<CharacterBody> Bodies => UnityEngine.Object.FindObjectsOfType<CharacterBody>();
 
@@ -153,6 +155,14 @@ namespace Example
             Sylas.HUDTracker tracker = hud.GetComponent<Sylas.HUDTracker>();
             if (behaviour) lines.Add($"Insurgent element {behaviour.currentElite}; target {(behaviour.trackingTarget ? Name(behaviour.trackingTarget.healthComponent.body) : "none")}; special ready {player.skillLocator.special.CanExecute()}");
             if (tracker) lines.Add($"HUD chained {tracker.skillRoot.activeSelf} '{tracker.text.text}'; hook indicator {tracker.hookIndicator.activeSelf}, on {tracker.hookOn.activeInHierarchy}");
+            foreach (var kind in UnityEngine.Object.FindObjectsOfType<ProjectileController>().GroupBy(p => (p.name, p.GetComponent<ProjectileDamage>()?.damage, owner: Name(p.owner))))
+                lines.Add($"{kind.Count()} {kind.Key.name} damage {kind.Key.damage:0.#} from {kind.Key.owner}");
+            foreach (TeamFilter ward in UnityEngine.Object.FindObjectsOfType<TeamFilter>().Where(t => !t.GetComponent<ProjectileController>()))
+                lines.Add($"{ward.name} [{ward.teamIndex}] at {ward.transform.position}");
+            foreach (GenericOwnership owned in UnityEngine.Object.FindObjectsOfType<GenericOwnership>())
+                lines.Add($"{owned.name} of {Name(owned.ownerObject)} at {owned.transform.position}");
+            foreach (ChestBehavior chest in UnityEngine.Object.FindObjectsOfType<ChestBehavior>())
+                lines.Add($"{chest.name} at {chest.transform.position}{(chest.opened ? ", opened" : "")}");
             int drops = UnityEngine.Object.FindObjectsOfType<PickupDropletController>().Length;
             if (drops > 0) lines.Add(drops + " pickup droplets");
             return string.Join(Environment.NewLine, lines);
