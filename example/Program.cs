@@ -238,7 +238,7 @@ namespace Example
                 {
                     Console.WriteLine(game.Execute(line));
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException || e is NullReferenceException)
                 {
                     Console.WriteLine("error: " + e.Message);
                 }

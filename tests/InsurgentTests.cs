@@ -62,6 +62,7 @@ namespace Sylas.Tests
             SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.Single(s => s.cachedName == "SYLAS_INSURGENT_NAME");
             SkillLocator skills = survivor.bodyPrefab.GetComponent<SkillLocator>();
             Assert.Equal("InsurgentBody", survivor.bodyPrefab.name);
+            Assert.Equal("Insurgent", Language.GetString(survivor.displayNameToken));
             Assert.Equal(new[] { typeof(Primary), typeof(Secondary), typeof(Utility), typeof(Special) },
                 new[] { skills.primary, skills.secondary, skills.utility, skills.special }.Select(s => s.skillDef.activationState.stateType));
             Assert.Equal("Hijack", Language.GetString(skills.special.skillDef.skillNameToken));
@@ -78,6 +79,18 @@ namespace Sylas.Tests
             Assert.Contains("League Skins = True", config);
             Assert.Contains("for <style=cIsUtility>20s</style>", Language.GetString("SYLAS__SPEC_DESCRIPTION"));
             Assert.Equal(12, game.player.modelLocator.modelTransform.GetComponent<ModelSkinController>().skins.Length);
+        }
+
+        [Fact]
+        public void ExamplePrintsAnErrorForABadNumberAndGoesOn()
+        {
+            World.Start();
+            StringWriter output = new StringWriter();
+            System.Console.SetIn(new StringReader("skin 99999999999\nskin 1\n"));
+            System.Console.SetOut(output);
+            typeof(Game).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+            Assert.Contains("error: ", output.ToString());
+            Assert.Contains("skin 1 is locked", output.ToString());
         }
     }
 
@@ -378,6 +391,7 @@ namespace Sylas.Tests
         [InlineData("BROTHER_BODY_NAME", "SpecialMithrix")]
         [InlineData("VOIDMEGACRAB_BODY_NAME", "SpecialVoidDevastator")]
         [InlineData("VOIDRAIDCRAB_BODY_NAME", "SpecialVoidling")]
+        [InlineData("BELL_BODY_NAME", "Special")]
         public void EachStolenBossAbilityActs(string boss, string ability)
         {
             Game game = World.Start();
@@ -397,7 +411,7 @@ namespace Sylas.Tests
                     Assert.Equal(10, World.Count<ProjectileController>("MagmaOrbProjectile"));
                     break;
                 case "ELECTRICWORM_BODY_NAME":
-                    Assert.Equal(10, World.Count<ProjectileController>("ElectricOrbProjectile"));
+                    Assert.Equal(8, World.Count<ProjectileController>("ElectricOrbProjectile"));
                     break;
                 case "MEGACONSTRUCT_BODY_NAME":
                     near.healthComponent.health = 1f;
@@ -422,6 +436,9 @@ namespace Sylas.Tests
                     Assert.Equal("nothing to interact with", game.Interact());
                     game.Step(1.5f);
                     Assert.Equal(3, Object.FindObjectsOfType<PickupDropletController>().Length);
+                    break;
+                case "BELL_BODY_NAME":
+                    Assert.Empty(World.hits);
                     break;
                 case "BROTHER_BODY_NAME":
                     Assert.Equal(8, World.Count<ProjectileController>("BrotherUltLineProjectile") + World.hits.Count(h => h.damageInfo.inflictor.name.StartsWith("BrotherUlt")));

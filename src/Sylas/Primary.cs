@@ -336,7 +336,8 @@ namespace Sylas
 					if (!projectileController2.owner)
 					{
 						UnityEngine.Object.Destroy(projectileController2.gameObject);
-						return;
+						l++;
+						continue;
 					}
 					CharacterBody component = projectileController2.owner.GetComponent<CharacterBody>();
 					ProjectileTargetComponent component2 = projectileController2.GetComponent<ProjectileTargetComponent>();

@@ -114,7 +114,7 @@ namespace RoR2
     {
         public string cachedName;
         public UnlockableDef unlockableDef;
-        public string descriptionToken, outroFlavorToken, mainEndingEscapeFailureFlavorToken;
+        public string displayNameToken, descriptionToken, outroFlavorToken, mainEndingEscapeFailureFlavorToken;
         public Color primaryColor;
         public GameObject bodyPrefab, displayPrefab;
         public float desiredSortPosition;

@@ -70,7 +70,7 @@ namespace Sylas
         public void Chain(Texture2D icon)
         {
             chained = true;
-            chainedStopwatch = chainedDuration;
+            chainedStopwatch = MainPlugin.chainedDuration.Value;
             if (chainedImage)
             {
                 chainedImage.texture = icon;

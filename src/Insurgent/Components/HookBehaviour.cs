@@ -60,7 +60,7 @@ namespace Sylas
                 line1.lineRenderer.startColor = color;
                 line1.lineRenderer.endColor = color;
 
-                AkSoundEngine.PostEvent("Play_Sylas_Hook_Missile", base.gameObject);
+                ID = AkSoundEngine.PostEvent("Play_Sylas_Hook_Missile", base.gameObject);
             }
         }
 

@@ -174,6 +174,8 @@ namespace Sylas
 
             newSurvivor.cachedName = SURVIVORNAMEKEY + upperName + "_NAME";
 
+            newSurvivor.displayNameToken = SURVIVORNAMEKEY + upperName + "_NAME";
+
             newSurvivor.unlockableDef = null;
 
             newSurvivor.descriptionToken = SURVIVORNAMEKEY + upperName + "_DESCRIPTION";

@@ -19,7 +19,7 @@ namespace Sylas
         private CharacterBody targetBody;
 
         private int crownIndex = 0;
-        private int bossIndex = 0;
+        private int bossIndex = -1;
 
         private bool animationFinished;
         private Texture2D targetIcon;
@@ -156,7 +156,7 @@ namespace Sylas
                         break;
                 }
 
-                var icon = Prefabs.bossIcons.Count > bossIndex ? Prefabs.bossIcons[bossIndex] : null;
+                var icon = bossIndex >= 0 && Prefabs.bossIcons.Count > bossIndex ? Prefabs.bossIcons[bossIndex] : null;
                 SpawnOrbEffect(icon);
             }
         }
@@ -280,6 +280,7 @@ namespace Sylas
                         }
                     }
 
+                    base.OnExit();
                     return;
                 }
 

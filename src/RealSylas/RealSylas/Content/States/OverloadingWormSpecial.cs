@@ -32,7 +32,7 @@ namespace Sylas
 				float num = 45f;
 				Vector3 forward = Vector3.ProjectOnPlane(base.characterDirection.forward, Vector3.up).normalized;
 				Vector3 tilted = Vector3.RotateTowards(Vector3.up, forward, 0.5235988f, float.PositiveInfinity);
-				for (int i = 0; i < 10; i++)
+				for (int i = 0; i < 8; i++)
 				{
 					Vector3 direction = Quaternion.AngleAxis(num * (float)i, Vector3.up) * tilted;
 					ProjectileManager.instance.FireProjectileWithoutDamageType(Prefabs.overloadingOrbProjectile, vector, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * 3f, 500f, RollCrit(), DamageColorIndex.Default, null, -1f);

@@ -3,6 +3,7 @@ using EntityStates;
 using EntityStates.ScavBackpack;
 using RoR2;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Sylas
 {
@@ -33,17 +34,20 @@ namespace Sylas
 				Util.PlaySound(base.sfxLocator.openSound, base.gameObject);
 			}
 			dropPoint = GetComponent<ChestBehavior>().dropTransform;
+			vector = Vector3.up * 10f + dropPoint.forward * 15f;
 		}
 
 		private void Drop()
 		{
 			itemDropCount++;
 			float num = 360f / (float)maxItemDropCount;
-			vector = Vector3.up * 10f + dropPoint.forward * 15f;
 			Quaternion rotation = Quaternion.AngleAxis(num, Vector3.up);
 			List<PickupIndex> dropList = itemDropCount < maxItemDropCount ? Run.instance.availableTier1DropList : Run.instance.availableTier2DropList;
 			PickupIndex pickupIndex = dropList[RoR2Application.rng.RangeInt(0, dropList.Count)];
-			PickupDropletController.CreatePickupDroplet(new UniquePickup(pickupIndex), dropPoint.position + Vector3.up * 1.5f, vector, false);
+			if (NetworkServer.active)
+			{
+				PickupDropletController.CreatePickupDroplet(new UniquePickup(pickupIndex), dropPoint.position + Vector3.up * 1.5f, vector, false);
+			}
 			vector = rotation * vector;
 		}
 

@@ -81,7 +81,10 @@ namespace Sylas
 			{
 				EntityState.Destroy(areaIndicatorInstance);
 			}
-			Fire();
+			if (base.fixedAge >= duration)
+			{
+				Fire();
+			}
 			base.OnExit();
 		}
 
