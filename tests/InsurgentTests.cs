@@ -86,11 +86,11 @@ namespace Sylas.Tests
         {
             World.Start();
             StringWriter output = new StringWriter();
-            System.Console.SetIn(new StringReader("skin 99999999999\nskin 1\n"));
+            System.Console.SetIn(new StringReader("skin 99999999999\nskin 99\n"));
             System.Console.SetOut(output);
             typeof(Game).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
             Assert.Contains("error: ", output.ToString());
-            Assert.Contains("skin 1 is locked", output.ToString());
+            Assert.Contains("no skin 99", output.ToString());
         }
     }
 
