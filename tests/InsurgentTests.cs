@@ -86,9 +86,11 @@ namespace Sylas.Tests
         {
             World.Start();
             StringWriter output = new StringWriter();
+            TextWriter console = System.Console.Out;
             System.Console.SetIn(new StringReader("skin 99999999999\nskin 99\n"));
             System.Console.SetOut(output);
             typeof(Game).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+            System.Console.SetOut(console);
             Assert.Contains("error: ", output.ToString());
             Assert.Contains("no skin 99", output.ToString());
         }
