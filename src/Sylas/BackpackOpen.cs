@@ -28,7 +28,7 @@ namespace Sylas
 			base.OnEnter();
 			duration = Opening.duration / attackSpeedStat;
 			PlayAnimation("Body", Opening.OpeningStateHash);
-			timeBetweenDrops = duration / (float)maxItemDropCount;
+			timeBetweenDrops = duration / maxItemDropCount;
 			if (base.sfxLocator)
 			{
 				Util.PlaySound(base.sfxLocator.openSound, base.gameObject);
@@ -40,7 +40,7 @@ namespace Sylas
 		private void Drop()
 		{
 			itemDropCount++;
-			float num = 360f / (float)maxItemDropCount;
+			float num = 360f / maxItemDropCount;
 			Quaternion rotation = Quaternion.AngleAxis(num, Vector3.up);
 			List<PickupIndex> dropList = itemDropCount < maxItemDropCount ? Run.instance.availableTier1DropList : Run.instance.availableTier2DropList;
 			PickupIndex pickupIndex = dropList[RoR2Application.rng.RangeInt(0, dropList.Count)];

@@ -186,7 +186,7 @@ namespace Sylas
             {
                 crown.SetActive(false);
             }
-            if (NetworkServer.active && lastEliteUsed != (BuffIndex)(-1))
+            if (NetworkServer.active && lastEliteUsed != BuffIndex.None)
             {
                 for (int i = 0; i < characterBody.timedBuffs.Count; i++)
                 {
@@ -198,7 +198,7 @@ namespace Sylas
                     }
                 }
             }
-            lastEliteUsed = (BuffIndex)(-1);
+            lastEliteUsed = BuffIndex.None;
             UpdateFXColor();
         }
 

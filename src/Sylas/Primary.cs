@@ -209,7 +209,7 @@ namespace Sylas
 						crit = RollCrit(),
 						attackerFiltering = AttackerFiltering.NeverHitSelf,
 						falloffModel = BlastAttack.FalloffModel.None,
-						radius = 6f,
+						radius = bombRadius,
 						baseForce = 500f,
 						damageType = DamageTypeCombo.GenericPrimary,
 						procCoefficient = 1f,
@@ -242,10 +242,10 @@ namespace Sylas
 								Vector3 axis = Vector3.up;
 								float angle = 90f;
 								Vector3 rhs = Vector3.ProjectOnPlane(base.transform.forward, axis).normalized;
-								Vector3 aimVector = Vector3.RotateTowards(axis, rhs, 25 * 0.017453292f, float.PositiveInfinity);
+								Vector3 aimVector = Vector3.RotateTowards(axis, rhs, 25 * Mathf.Deg2Rad, float.PositiveInfinity);
 								for (int i = 0; i < 4; i++)
 								{
-									Vector3 fireVector = Quaternion.AngleAxis(angle * (float)i, axis) * aimVector;
+									Vector3 fireVector = Quaternion.AngleAxis(angle * i, axis) * aimVector;
 									ProjectileManager.instance.FireProjectileWithoutDamageType(Prefabs.Load<GameObject>("RoR2/Base/ElitePoison/PoisonOrbProjectile.prefab"), impactPosition, Util.QuaternionSafeLookRotation(fireVector), base.gameObject, damageStat * 2f, 0f, RollCrit());
 								}
 							}

@@ -90,7 +90,7 @@ namespace Sylas
                     }
                 }
 
-                if (buffIndex != (BuffIndex)(-1))
+                if (buffIndex != BuffIndex.None)
                 {
                     if (behaviour.lastEliteUsed != buffIndex)
                     {

@@ -53,7 +53,7 @@ namespace Sylas
                         var summonBody = summon.GetBody();
                         if (summonBody)
                         {
-                            if (crown != (BuffIndex)(-1))
+                            if (crown != BuffIndex.None)
                             {
                                 summonBody.AddBuff(crown);
                             }

@@ -117,7 +117,7 @@ namespace Sylas
 
         public override void OnExit()
         {
-            if ((bool)tetherVfxOrigin)
+            if (tetherVfxOrigin)
             {
                 Destroy(tetherVfxOrigin.gameObject);
             }

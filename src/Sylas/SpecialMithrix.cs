@@ -46,7 +46,7 @@ namespace Sylas
 			}
 			for (int i = 0; i < EntityStates.BrotherMonster.UltChannelState.waveProjectileCount; i++)
 			{
-				Vector3 direction = Quaternion.AngleAxis(num * (float)i, Vector3.up) * vector;
+				Vector3 direction = Quaternion.AngleAxis(num * i, Vector3.up) * vector;
 				ProjectileManager.instance.FireProjectile(prefab, footPosition, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * damageCoefficient, EntityStates.BrotherMonster.UltChannelState.waveProjectileForce, RollCrit(), DamageColorIndex.Default, null, -1f, DamageTypeCombo.GenericSpecial);
 			}
 		}
@@ -56,7 +56,7 @@ namespace Sylas
 			base.FixedUpdate();
 			if (base.isAuthority)
 			{
-				if (Mathf.CeilToInt(base.fixedAge / maxDuration * (float)totalWaves) > wavesFired)
+				if (Mathf.CeilToInt(base.fixedAge / maxDuration * totalWaves) > wavesFired)
 				{
 					FireWave();
 				}

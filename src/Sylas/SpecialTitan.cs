@@ -127,7 +127,7 @@ namespace Sylas
 				{
 					float num = 500f;
 					float num2 = 0f;
-					if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out num2), out var hitInfo, num + num2, (int)LayerIndex.world.mask))
+					if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out num2), out var hitInfo, num + num2, LayerIndex.world.mask))
 					{
 						laserEffectEnd.position = hitInfo.point;
 					}

@@ -57,7 +57,7 @@ namespace Sylas
 					baseDamage = damageStat * 20f,
 					baseForce = EntityStates.VagrantMonster.FireMegaNova.novaForce,
 					bonusForce = Vector3.zero,
-					attackerFiltering = (AttackerFiltering)2,
+					attackerFiltering = AttackerFiltering.NeverHitSelf,
 					crit = RollCrit(),
 					damageColorIndex = DamageColorIndex.Default,
 					damageType = DamageTypeCombo.GenericSpecial,

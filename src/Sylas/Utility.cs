@@ -156,7 +156,7 @@ namespace Sylas
                     base.characterMotor.rootMotion += dir * behaviour.hookDashSpeed * speedMult * Time.fixedDeltaTime;
                     if (Vector3.Distance(transform.position, behaviour.hookPos) <= behaviour.minDist)
                     {
-                        if (behaviour.enemyHook) outer.SetNextState(behaviour.enemyHookAirborne ? new UtilitySlam() as EntityState : new UtilityAttack());
+                        if (behaviour.enemyHook) outer.SetNextState(behaviour.enemyHookAirborne ? new UtilitySlam() : new UtilityAttack());
                         else
                         {
                             base.characterMotor.velocity += dir * behaviour.hookPush * speedMult;
