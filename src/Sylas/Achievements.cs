@@ -30,7 +30,6 @@ namespace Sylas
                         Language.GetString(langName),
                         Language.GetString(langDesc)
                     });
-            Type achievement = typeof(T);
             unlock.cachedName = prepend + AchievementIdentifier + "_UNLOCKABLE_ID";
             unlock.getHowToUnlockString = getHowTo;
             unlock.getUnlockedString = getHowTo;

@@ -11,8 +11,7 @@ namespace Sylas
 
         public static T Load<T>(string name) where T : UnityEngine.Object
         {
-            T asset = MainAssetBundle.LoadAsset<T>(name);
-            return asset;
+            return MainAssetBundle.LoadAsset<T>(name);
         }
 
         public static void PopulateAssets()

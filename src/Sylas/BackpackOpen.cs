@@ -40,8 +40,7 @@ namespace Sylas
 		private void Drop()
 		{
 			itemDropCount++;
-			float num = 360f / maxItemDropCount;
-			Quaternion rotation = Quaternion.AngleAxis(num, Vector3.up);
+			Quaternion rotation = Quaternion.AngleAxis(360f / maxItemDropCount, Vector3.up);
 			List<PickupIndex> dropList = itemDropCount < maxItemDropCount ? Run.instance.availableTier1DropList : Run.instance.availableTier2DropList;
 			PickupIndex pickupIndex = dropList[RoR2Application.rng.RangeInt(0, dropList.Count)];
 			if (NetworkServer.active)

@@ -407,8 +407,7 @@ namespace Sylas
                 search.teamMaskFilter = TeamMask.GetEnemyTeams(characterBody.teamComponent.teamIndex);
                 search.RefreshCandidates();
                 search.GetBossesAndElites();
-                trackingTarget = (from v in search.GetResults()
-                                  select v).FirstOrDefault();
+                trackingTarget = search.GetResults().FirstOrDefault();
                 indicator.targetTransform = trackingTarget ? trackingTarget.transform : null;
             }
         }

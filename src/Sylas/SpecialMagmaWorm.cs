@@ -29,12 +29,11 @@ namespace Sylas
 			}, false);
 			if (base.isAuthority)
 			{
-				float num = 30f;
 				Vector3 forward = Vector3.ProjectOnPlane(base.characterDirection.forward, Vector3.up).normalized;
 				Vector3 tilted = Vector3.RotateTowards(Vector3.up, forward, 0.5235988f, float.PositiveInfinity);
 				for (int i = 0; i < 10; i++)
 				{
-					Vector3 direction = Quaternion.AngleAxis(num * i, Vector3.up) * tilted;
+					Vector3 direction = Quaternion.AngleAxis(30f * i, Vector3.up) * tilted;
 					ProjectileManager.instance.FireProjectileWithoutDamageType(Prefabs.magmaOrbProjectile, vector, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * 1.5f, 500f, RollCrit(), DamageColorIndex.Default, null, -1f);
 				}
 			}

@@ -125,9 +125,7 @@ namespace Sylas
 				}
 				else
 				{
-					float num = 500f;
-					float num2 = 0f;
-					if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out num2), out var hitInfo, num + num2, LayerIndex.world.mask))
+					if (Physics.Raycast(CameraRigController.ModifyAimRayIfApplicable(aimRay, base.gameObject, out float extraRaycastDistance), out var hitInfo, 500f + extraRaycastDistance, LayerIndex.world.mask))
 					{
 						laserEffectEnd.position = hitInfo.point;
 					}

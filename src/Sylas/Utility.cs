@@ -49,7 +49,6 @@ namespace Sylas
             if (isAuthority) base.characterBody.isSprinting = true;
             direction = base.inputBank.moveVector == Vector3.zero ? base.characterDirection.forward : base.inputBank.moveVector;
             if (isAuthority) base.SmallHop(base.characterMotor, 0);
-            bool wasGrounded = isGrounded;
             base.PlayAnimation("Body", "Dash", "Utility", this.duration, 0);
             AkSoundEngine.PostEvent("Play_Sylas_Dash", base.gameObject);
             if (base.isAuthority) { ogSprite = activatorSkillSlot.skillDef.icon; activatorSkillSlot.skillDef.icon = Prefabs.utility2; }
