@@ -21,7 +21,7 @@ namespace Sylas
 
 		private Transform dropPoint;
 
-		private Vector3 vector;
+		private Vector3 dropVelocity;
 
 		public override void OnEnter()
 		{
@@ -34,7 +34,7 @@ namespace Sylas
 				Util.PlaySound(base.sfxLocator.openSound, base.gameObject);
 			}
 			dropPoint = GetComponent<ChestBehavior>().dropTransform;
-			vector = Vector3.up * 10f + dropPoint.forward * 15f;
+			dropVelocity = Vector3.up * 10f + dropPoint.forward * 15f;
 		}
 
 		private void Drop()
@@ -45,9 +45,9 @@ namespace Sylas
 			PickupIndex pickupIndex = dropList[RoR2Application.rng.RangeInt(0, dropList.Count)];
 			if (NetworkServer.active)
 			{
-				PickupDropletController.CreatePickupDroplet(new UniquePickup(pickupIndex), dropPoint.position + Vector3.up * 1.5f, vector, false);
+				PickupDropletController.CreatePickupDroplet(new UniquePickup(pickupIndex), dropPoint.position + Vector3.up * 1.5f, dropVelocity, false);
 			}
-			vector = rotation * vector;
+			dropVelocity = rotation * dropVelocity;
 		}
 
 		public override void FixedUpdate()

@@ -100,10 +100,10 @@ namespace Sylas
             currentElite = (Elite)eliteIndex;
             //crown
             crown?.SetActive(false);
-            Transform temp = childLocator?.FindChild("Crown" + eliteIndex);
-            if (temp)
+            Transform crownTransform = childLocator?.FindChild("Crown" + eliteIndex);
+            if (crownTransform)
             {
-                crown = temp.gameObject;
+                crown = crownTransform.gameObject;
                 crown.SetActive(true);
             }
 
@@ -214,9 +214,9 @@ namespace Sylas
         void Awake()
         {
             indicator = new Indicator(gameObject, Prefabs.indicator);
-            var transform = gameObject.GetComponent<ModelLocator>().modelTransform;
-            childLocator = transform.GetComponent<ChildLocator>();
-            skinController = transform.GetComponent<ModelSkinController>();
+            var modelTransform = gameObject.GetComponent<ModelLocator>().modelTransform;
+            childLocator = modelTransform.GetComponent<ChildLocator>();
+            skinController = modelTransform.GetComponent<ModelSkinController>();
             chainMeshFX = new Renderer[2]{
                 childLocator.FindChild("baseFX").GetComponent<Renderer>(),
                 childLocator.FindChild("skinFX").GetComponent<Renderer>()
@@ -314,9 +314,9 @@ namespace Sylas
         {
             var mat = baseSkin ? Prefabs.chainFXMat1 : Prefabs.chainFXMat1Mastery;
             var prefabColor = mat.GetColor("_Color");
-            bool isElite = (currentElite == Elite.None);
+            bool noElite = (currentElite == Elite.None);
             foreach (var m in chainMaterials)
-                m?.SetColor("_Color", (isElite ? prefabColor : chainColor));
+                m?.SetColor("_Color", (noElite ? prefabColor : chainColor));
         }
 
         private void OnDisable()

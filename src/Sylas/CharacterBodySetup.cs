@@ -312,7 +312,7 @@ namespace Sylas
                 "<style=cKeywordName>Gilded</style><style=cSub>Damage is increased by <style=cIsUtility>15%</style> of your <style=cIsUtility>gold</style>.\r\n\r\n" +
                 "<style=cKeywordName>Twisted</style><style=cSub>Enemies hit receive additional damage for <style=cIsHealth>5%</style> of their <style=cIsHealth>health</style>.\r\n\r\n");
 
-            SkillDef primarySkillDef = Utils.NewSkillDef<SkillDef>
+            SkillDef secondarySkillDef = Utils.NewSkillDef<SkillDef>
                 (
                     typeof(Secondary),
                     "Weapon",
@@ -337,7 +337,7 @@ namespace Sylas
                     SURVIVORNAMEKEY + key + "_KEYWORD"
                 );
 
-            skillLocator.secondary = Utils.NewGenericSkill(characterPrefab, primarySkillDef);
+            skillLocator.secondary = Utils.NewGenericSkill(characterPrefab, secondarySkillDef);
         }
 
         internal static void UtilitySetup(GameObject characterPrefab)
@@ -348,7 +348,7 @@ namespace Sylas
             LanguageAPI.Add(SURVIVORNAMEKEY + key, "Abscond");
             LanguageAPI.Add(SURVIVORNAMEKEY + key + "_DESCRIPTION", $"Dash forward a short distance. Can be recast to whip out the chains in the targeted direction for <style=cIsDamage>200% damage</style>, pulling yourself to the hit location. If an enemy is hit, perform Chain Lash on arrival, or knock them down if they're airborne.");
 
-            SkillDef primarySkillDef = Utils.NewSkillDef<SkillDef>(
+            SkillDef utilitySkillDef = Utils.NewSkillDef<SkillDef>(
                                                                         typeof(Utility),
                                                                         "Dash",
                                                                         1,
@@ -370,7 +370,7 @@ namespace Sylas
                                                                         SURVIVORNAMEKEY + key + "_DESCRIPTION"
                                                                      );
 
-            skillLocator.utility = Utils.NewGenericSkill(characterPrefab, primarySkillDef);
+            skillLocator.utility = Utils.NewGenericSkill(characterPrefab, utilitySkillDef);
         }
 
         internal static void SpecialSetup(GameObject characterPrefab)
@@ -396,7 +396,7 @@ namespace Sylas
                 "<style=cKeywordName>Void Devastator</style><style=cSub>Fire void missiles for <style=cIsDamage>30x150% damage</style>.\r\n\r\n" +
                 "<style=cKeywordName>Voidling</style><style=cSub>Fire a massive beam that circles around you, dealing <style=cIsDamage>2500% damage</style> per second.\r\n\r\n");
 
-            SkillDef primarySkillDef = Utils.NewSkillDef<HuntressTrackingSkillDef>(
+            SkillDef specialSkillDef = Utils.NewSkillDef<HuntressTrackingSkillDef>(
                                                                         typeof(Special),
                                                                         "Ult",
                                                                         1,
@@ -419,7 +419,7 @@ namespace Sylas
 
                                                                         SURVIVORNAMEKEY + key + "KEYWORD"
                                                                     );
-            skillLocator.special = Utils.NewGenericSkill(characterPrefab, primarySkillDef);
+            skillLocator.special = Utils.NewGenericSkill(characterPrefab, specialSkillDef);
         }
 
         internal static GameObject CreateBodyPrefab(string characterName, Color bodyColor, float mass, bool large = false, bool flying = false)
@@ -701,10 +701,10 @@ namespace Sylas
                     skinnedMeshRenderer.gameObject.SetActive(false);
                 }
             }
-            var rendererParents = rendererInfos.ToArray();
+            var baseRendererInfos = rendererInfos.ToArray();
 
             characterModel.body = bodyComponent;
-            characterModel.baseRendererInfos = rendererParents;
+            characterModel.baseRendererInfos = baseRendererInfos;
             characterModel.autoPopulateLightInfos = true;
             characterModel.temporaryOverlays = new List<TemporaryOverlayInstance>();
             characterModel.mainSkinnedMeshRenderer = skinnedMeshRenderers[0];
@@ -726,29 +726,29 @@ namespace Sylas
             skinController.skins = new SkinDef[]
             {
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_DEFAULT_SKIN_NAME", "base", rendererParents)), 
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_DEFAULT_SKIN_NAME", "base", baseRendererInfos)), 
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_MASTERY_NAME", "mastery", rendererParents, Achievements.masteryUnlock)), 
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_MASTERY_NAME", "mastery", baseRendererInfos, Achievements.masteryUnlock)), 
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN00_NAME", "original", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN00_NAME", "original", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN01_NAME", "skin01", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN01_NAME", "skin01", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN08_NAME", "skin08", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN08_NAME", "skin08", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN13_NAME", "skin13", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN13_NAME", "skin13", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN14_NAME", "skin14", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN14_NAME", "skin14", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN24_NAME", "skin24", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN24_NAME", "skin24", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN34_NAME", "skin34", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN34_NAME", "skin34", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN36_NAME", "skin36", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN36_NAME", "skin36", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN46_NAME", "skin46", rendererParents)),
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN46_NAME", "skin46", baseRendererInfos)),
                 R2API.Skins.CreateNewSkinDef(
-                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN53_NAME", "skin53", rendererParents))
+                    Utils.CreateNewSkinDefInfo(skinnedMeshRenderers, model, upperNonSpaced + "BODY_SKIN53_NAME", "skin53", baseRendererInfos))
             };
 
             if (!MainPlugin.enableLeague.Value)
@@ -811,9 +811,9 @@ namespace Sylas
             footstepHandler.enableFootstepDust = true;
             footstepHandler.footstepDustPrefab = Prefabs.Load<GameObject>(large ? "RoR2/Base/Common/VFX/GenericHugeFootstepDust.prefab" : "RoR2/Base/Common/VFX/GenericFootstepDust.prefab");
 
-            foreach (GenericSkill obj in newBodyPrefab.GetComponentsInChildren<GenericSkill>())
+            foreach (GenericSkill genericSkill in newBodyPrefab.GetComponentsInChildren<GenericSkill>())
             {
-                GameObject.DestroyImmediate(obj);
+                GameObject.DestroyImmediate(genericSkill);
             }
 
             if (flying)

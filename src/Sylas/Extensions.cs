@@ -13,8 +13,7 @@ using RoR2.ContentManagement;
 
 namespace Sylas
 {
-    // Extensions
-    static class Extensions //Extension class
+    static class Extensions
     {
         public static SphereSearch OrderByDistance(this SphereSearch s)
         {
@@ -32,10 +31,10 @@ namespace Sylas
             if (s.searchData.candidatesCount == 0) return s;
             else
             {
-                bool flag = true;
-                while (flag)
+                bool swapped = true;
+                while (swapped)
                 {
-                    flag = false;
+                    swapped = false;
                     ref SphereSearch.Candidate first = ref s.searchData.GetCandidate(0);
                     for (int i = 1; i < s.searchData.candidatesCount; i++)
                     {
@@ -45,7 +44,7 @@ namespace Sylas
                             shift = first.hurtBox.healthComponent.health > second.hurtBox.healthComponent.health;
                         else
                             shift = first.hurtBox.healthComponent.health < second.hurtBox.healthComponent.health;
-                        if (shift) { Util.Swap(ref s.searchData.candidatesMapping[i - 1], ref s.searchData.candidatesMapping[i]); flag = true; }
+                        if (shift) { Util.Swap(ref s.searchData.candidatesMapping[i - 1], ref s.searchData.candidatesMapping[i]); swapped = true; }
                         else first = ref second;
                     }
                 }                

@@ -76,12 +76,12 @@ namespace Sylas
 
         public void OnCollisionEnter(Collision collision)
         {
-            ContactPoint[] array = collision.contacts;
+            ContactPoint[] contacts = collision.contacts;
             ProjectileImpactInfo impactInfo = new ProjectileImpactInfo
             {
                 collider = collision.collider,
-                estimatedPointOfImpact = ProjectileController.EstimateContactPoint(array, collision.collider),
-                estimatedImpactNormal = ProjectileController.EstimateContactNormal(array)
+                estimatedPointOfImpact = ProjectileController.EstimateContactPoint(contacts, collision.collider),
+                estimatedImpactNormal = ProjectileController.EstimateContactNormal(contacts)
             };
             if (!collided && impactInfo.collider)
             {

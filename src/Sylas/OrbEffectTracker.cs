@@ -15,10 +15,10 @@ namespace Sylas
                 if (behaviour)
                 {
                     lineEffect = Object.Instantiate(Prefabs.chainHookEffect, transform.position, Quaternion.identity, transform);
-                    bool flag = behaviour.characterBody.skinIndex == 0;
+                    bool baseSkin = behaviour.characterBody.skinIndex == 0;
                     var lr = lineEffect.GetComponent<LineRenderer>();
-                    lr.material = (flag ? Prefabs.chainHookMat0 : Prefabs.chainHookMat1);
-                    lr.startColor = flag ? new Color32(255, 55, 96, 255) : new Color32(255, 145, 55, 255);
+                    lr.material = (baseSkin ? Prefabs.chainHookMat0 : Prefabs.chainHookMat1);
+                    lr.startColor = baseSkin ? new Color32(255, 55, 96, 255) : new Color32(255, 145, 55, 255);
                     if (behaviour.currentElite != Behaviour.Elite.None)
                     {
                         lr.startColor = behaviour.chainColor;

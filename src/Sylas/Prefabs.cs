@@ -28,7 +28,7 @@ namespace Sylas
         internal static GameObject overloadingOrbProjectile;
         internal static GameObject overloadingExplosion;
         internal static GameObject titanLaser;
-        internal static GameObject grandprentSun;
+        internal static GameObject grandparentSun;
         internal static GameObject dunestriderTetherVFX;
         internal static GameObject scavBackpack;
 
@@ -91,8 +91,8 @@ namespace Sylas
             chainedOrbEffect = Effect("RoR2/Base/Common/VFX/ItemTakenOrbEffect.prefab", "SylasChainedOrbEffect");
             chainedOrbEffect.AddComponent<OrbEffectTracker>();
 
-            grandprentSun = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Grandparent/GrandParentSun.prefab"), "SylasSun", true);
-            grandprentSun.AddComponent<SunRepos>();
+            grandparentSun = PrefabAPI.InstantiateClone(Load<GameObject>("RoR2/Base/Grandparent/GrandParentSun.prefab"), "SylasSun", true);
+            grandparentSun.AddComponent<SunRepos>();
 
             dashHookProjectile = Projectile("RoR2/Base/Gravekeeper/GravekeeperHookProjectileSimple.prefab", "SylasHookProjectile");
             HookBehaviour hook = dashHookProjectile.AddComponent<HookBehaviour>();

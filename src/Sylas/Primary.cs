@@ -241,8 +241,8 @@ namespace Sylas
 							{
 								Vector3 axis = Vector3.up;
 								float angle = 90f;
-								Vector3 rhs = Vector3.ProjectOnPlane(base.transform.forward, axis).normalized;
-								Vector3 aimVector = Vector3.RotateTowards(axis, rhs, 25 * Mathf.Deg2Rad, float.PositiveInfinity);
+								Vector3 forward = Vector3.ProjectOnPlane(base.transform.forward, axis).normalized;
+								Vector3 aimVector = Vector3.RotateTowards(axis, forward, 25 * Mathf.Deg2Rad, float.PositiveInfinity);
 								for (int i = 0; i < 4; i++)
 								{
 									Vector3 fireVector = Quaternion.AngleAxis(angle * i, axis) * aimVector;
@@ -254,9 +254,9 @@ namespace Sylas
 						case Behaviour.Elite.Haunted:
 							if (NetworkServer.active)
 							{
-								GameObject obj = UnityEngine.Object.Instantiate(Prefabs.hauntWard, impactPosition, Quaternion.identity);
-								obj.GetComponent<TeamFilter>().teamIndex = GetTeam();
-								NetworkServer.Spawn(obj);
+								GameObject ward = UnityEngine.Object.Instantiate(Prefabs.hauntWard, impactPosition, Quaternion.identity);
+								ward.GetComponent<TeamFilter>().teamIndex = GetTeam();
+								NetworkServer.Spawn(ward);
 							}
 							break;
 						case Behaviour.Elite.Lunar:
@@ -314,7 +314,7 @@ namespace Sylas
         {
 			TeamIndex teamNumber = teamComponent.teamIndex;
 			List<ProjectileController> instancesList = InstanceTracker.GetInstancesList<ProjectileController>();
-			List<ProjectileController> list = new List<ProjectileController>();
+			List<ProjectileController> projectilesInRange = new List<ProjectileController>();
 			int j = 0;
 			int count = instancesList.Count;
 			while (j < count)
@@ -322,43 +322,43 @@ namespace Sylas
 				ProjectileController projectileController = instancesList[j];
 				if (!projectileController.cannotBeDeleted && projectileController.teamFilter.teamIndex != teamNumber && (Vector3.Distance(projectileController.transform.position, pos) <= 15f))
 				{
-					list.Add(projectileController);
+					projectilesInRange.Add(projectileController);
 				}
 				j++;
 			}
 			int l = 0;
-			int count2 = list.Count;
-			while (l < count2)
+			int countInRange = projectilesInRange.Count;
+			while (l < countInRange)
 			{
-				ProjectileController projectileController2 = list[l];
-				if (projectileController2)
+				ProjectileController projectile = projectilesInRange[l];
+				if (projectile)
 				{
-					if (!projectileController2.owner)
+					if (!projectile.owner)
 					{
-						UnityEngine.Object.Destroy(projectileController2.gameObject);
+						UnityEngine.Object.Destroy(projectile.gameObject);
 						l++;
 						continue;
 					}
-					CharacterBody component = projectileController2.owner.GetComponent<CharacterBody>();
-					ProjectileTargetComponent component2 = projectileController2.GetComponent<ProjectileTargetComponent>();
-					if (component2)
-						component2.target = (component ? component.coreTransform : projectileController2.owner.transform);
-					projectileController2.transform.forward = (projectileController2.owner.transform.position - projectileController2.transform.position).normalized;
-					projectileController2.IgnoreCollisionsWithOwner(false);
-					projectileController2.owner = base.gameObject;
-					projectileController2.IgnoreCollisionsWithOwner(true);
-					TeamFilter component3 = projectileController2.GetComponent<TeamFilter>();
-					if (component3)
-						component3.teamIndex = teamNumber;
-					ProjectileDamage component4 = projectileController2.GetComponent<ProjectileDamage>();
-					if (component4)
-						component4.damage = (component ? component.healthComponent.fullCombinedHealth : healthComponent.fullCombinedHealth) * 0.025f;
-					Rigidbody component5 = projectileController2.GetComponent<Rigidbody>();
-					if (component5)
-						component5.velocity = Vector3.zero;
-					if (projectileController2.TryGetComponent<ProjectileSimple>(out var projectileSimple) && !projectileController2.TryGetComponent<ProjectileSteerTowardTarget>(out _))
+					CharacterBody ownerBody = projectile.owner.GetComponent<CharacterBody>();
+					ProjectileTargetComponent targetComponent = projectile.GetComponent<ProjectileTargetComponent>();
+					if (targetComponent)
+						targetComponent.target = (ownerBody ? ownerBody.coreTransform : projectile.owner.transform);
+					projectile.transform.forward = (projectile.owner.transform.position - projectile.transform.position).normalized;
+					projectile.IgnoreCollisionsWithOwner(false);
+					projectile.owner = base.gameObject;
+					projectile.IgnoreCollisionsWithOwner(true);
+					TeamFilter teamFilter = projectile.GetComponent<TeamFilter>();
+					if (teamFilter)
+						teamFilter.teamIndex = teamNumber;
+					ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
+					if (projectileDamage)
+						projectileDamage.damage = (ownerBody ? ownerBody.healthComponent.fullCombinedHealth : healthComponent.fullCombinedHealth) * 0.025f;
+					Rigidbody projectileRigidbody = projectile.GetComponent<Rigidbody>();
+					if (projectileRigidbody)
+						projectileRigidbody.velocity = Vector3.zero;
+					if (projectile.TryGetComponent<ProjectileSimple>(out var projectileSimple) && !projectile.TryGetComponent<ProjectileSteerTowardTarget>(out _))
 						projectileSimple.SetForwardSpeed(projectileSimple.desiredForwardSpeed * 1.5f);
-					if (projectileController2.TryGetComponent<MissileController>(out var missileController))
+					if (projectile.TryGetComponent<MissileController>(out var missileController))
 						missileController.maxVelocity *= 1.5f;
 				}
 				l++;

@@ -187,15 +187,15 @@ namespace Sylas
 				case Behaviour.Elite.Blue:
 					if (NetworkServer.active)
 					{
-						SphereSearch spherePointMachineSearch = new SphereSearch();
-						spherePointMachineSearch.origin = characterBody.corePosition;
-						spherePointMachineSearch.mask = LayerIndex.entityPrecise.mask;
-						spherePointMachineSearch.radius = 25f;
-						spherePointMachineSearch.RefreshCandidates();
-						spherePointMachineSearch.FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(GetTeam()));
-						spherePointMachineSearch.FilterCandidatesByDistinctHurtBoxEntities();
-						spherePointMachineSearch.OrderByHealth(false);
-						HurtBox target = spherePointMachineSearch.GetHurtBoxes().FirstOrDefault();
+						SphereSearch sphereSearch = new SphereSearch();
+						sphereSearch.origin = characterBody.corePosition;
+						sphereSearch.mask = LayerIndex.entityPrecise.mask;
+						sphereSearch.radius = 25f;
+						sphereSearch.RefreshCandidates();
+						sphereSearch.FilterCandidatesByHurtBoxTeam(TeamMask.GetEnemyTeams(GetTeam()));
+						sphereSearch.FilterCandidatesByDistinctHurtBoxEntities();
+						sphereSearch.OrderByHealth(false);
+						HurtBox target = sphereSearch.GetHurtBoxes().FirstOrDefault();
 						if (target)
 						{
 							EffectManager.SimpleEffect(Prefabs.Load<GameObject>("RoR2/Base/Lightning/LightningStrikeImpact.prefab"), target.transform.position, Quaternion.identity, true);

@@ -24,16 +24,16 @@ namespace Sylas
                 stopwatch = 0f;
                 hits++;
 
-                var damageinfo = new DamageInfo();
-                damageinfo.attacker = attacker;
-                damageinfo.inflictor = attacker;
-                damageinfo.damage = damage;
-                damageinfo.crit = crit;
-                damageinfo.position = target.transform.position;
-                damageinfo.procCoefficient = 0f;
-                damageinfo.damageColorIndex = (DamageColorIndex)16;
-                damageinfo.inflictedHurtbox = this.target;
-                target.healthComponent.TakeDamage(damageinfo);
+                var damageInfo = new DamageInfo();
+                damageInfo.attacker = attacker;
+                damageInfo.inflictor = attacker;
+                damageInfo.damage = damage;
+                damageInfo.crit = crit;
+                damageInfo.position = target.transform.position;
+                damageInfo.procCoefficient = 0f;
+                damageInfo.damageColorIndex = (DamageColorIndex)16;
+                damageInfo.inflictedHurtbox = this.target;
+                target.healthComponent.TakeDamage(damageInfo);
 
                 EffectManager.SimpleEffect(Prefabs.Load<GameObject>("RoR2/Base/Common/VFX/OmniImpactVFXLightning.prefab"), target.transform.position, Quaternion.identity, true);
                 

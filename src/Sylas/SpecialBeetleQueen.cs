@@ -18,8 +18,8 @@ namespace Sylas
             this.duration /= base.attackSpeedStat;
             base.PlayAnimation("Gesture, Override", "Warcry", "Special", this.duration, 0f);
 
-            Behaviour comp = base.GetComponent<Behaviour>();
-            BuffIndex crown = comp.lastEliteUsed;
+            Behaviour behaviour = base.GetComponent<Behaviour>();
+            BuffIndex crown = behaviour.lastEliteUsed;
 
             if (NetworkServer.active)
             {

@@ -20,7 +20,7 @@ namespace Sylas
 
             if (NetworkServer.active)
             {
-                sunInstance = GameObject.Instantiate(Prefabs.grandprentSun, base.transform.position, Quaternion.identity);
+                sunInstance = GameObject.Instantiate(Prefabs.grandparentSun, base.transform.position, Quaternion.identity);
                 sunInstance.GetComponent<GenericOwnership>().ownerObject = base.gameObject;
                 sunInstance.GetComponent<GrandParentSunController>().cycleInterval /= base.attackSpeedStat;
                 sunInstance.GetComponent<NetworkedBodyAttachment>().AttachToGameObjectAndSpawn(base.gameObject);

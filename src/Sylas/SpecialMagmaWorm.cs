@@ -21,10 +21,10 @@ namespace Sylas
 
 		private void FireMeatballs()
 		{
-			Vector3 vector = base.characterBody.corePosition + Vector3.up;
+			Vector3 spawnPosition = base.characterBody.corePosition + Vector3.up;
 			EffectManager.SpawnEffect(Prefabs.magmaExplosion, new EffectData
 			{
-				origin = vector,
+				origin = spawnPosition,
 				scale = 13f
 			}, false);
 			if (base.isAuthority)
@@ -34,7 +34,7 @@ namespace Sylas
 				for (int i = 0; i < 10; i++)
 				{
 					Vector3 direction = Quaternion.AngleAxis(30f * i, Vector3.up) * tilted;
-					ProjectileManager.instance.FireProjectileWithoutDamageType(Prefabs.magmaOrbProjectile, vector, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * 1.5f, 500f, RollCrit(), DamageColorIndex.Default, null, -1f);
+					ProjectileManager.instance.FireProjectileWithoutDamageType(Prefabs.magmaOrbProjectile, spawnPosition, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * 1.5f, 500f, RollCrit(), DamageColorIndex.Default, null, -1f);
 				}
 			}
 		}

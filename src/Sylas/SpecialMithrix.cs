@@ -36,7 +36,7 @@ namespace Sylas
 		private void FireWave()
 		{
 			wavesFired++;
-			Vector3 vector = Vector3.ProjectOnPlane(Random.onUnitSphere, Vector3.up).normalized;
+			Vector3 startDirection = Vector3.ProjectOnPlane(Random.onUnitSphere, Vector3.up).normalized;
 			Vector3 footPosition = base.characterBody.footPosition;
 			GameObject prefab = EntityStates.BrotherMonster.UltChannelState.waveProjectileLeftPrefab;
 			if (Random.value <= 0.5f)
@@ -45,7 +45,7 @@ namespace Sylas
 			}
 			for (int i = 0; i < EntityStates.BrotherMonster.UltChannelState.waveProjectileCount; i++)
 			{
-				Vector3 direction = Quaternion.AngleAxis(45f * i, Vector3.up) * vector;
+				Vector3 direction = Quaternion.AngleAxis(45f * i, Vector3.up) * startDirection;
 				ProjectileManager.instance.FireProjectile(prefab, footPosition, Util.QuaternionSafeLookRotation(direction), base.gameObject, base.characterBody.damage * damageCoefficient, EntityStates.BrotherMonster.UltChannelState.waveProjectileForce, RollCrit(), DamageColorIndex.Default, null, -1f, DamageTypeCombo.GenericSpecial);
 			}
 		}

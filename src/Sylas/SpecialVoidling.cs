@@ -24,9 +24,9 @@ namespace Sylas
         public override void OnEnter()
         {
             base.OnEnter();
-            ChildLocator c = GetComponent<ChildLocator>();
-            beamMuzzleRoot = c.FindChild("VoidlingMuzzleRoot");
-            beamMuzzle = c.FindChild("VoidlingMuzzle");
+            ChildLocator childLocator = GetComponent<ChildLocator>();
+            beamMuzzleRoot = childLocator.FindChild("VoidlingMuzzleRoot");
+            beamMuzzle = childLocator.FindChild("VoidlingMuzzle");
             beamMuzzleRoot.forward = Utils.GetForwardDirection(GetAimRay().direction);
             effectInstance = UnityEngine.Object.Instantiate(SpinBeamAttack.beamVfxPrefab, beamMuzzle.position, Quaternion.identity, beamMuzzle);
             effectInstance.transform.localRotation = Quaternion.identity;
