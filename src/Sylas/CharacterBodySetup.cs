@@ -152,8 +152,6 @@ namespace Sylas
 
             string oops = "..and so he vanished, salvation beyond his reach.";
 
-            string subtitleKey = "";
-
             LanguageAPI.Add(SURVIVORNAMEKEY + upperName + "_DESCRIPTION", description);
 
             LanguageAPI.Add(SURVIVORNAMEKEY + upperName + "_SUBTITLE", "Unbound");
